@@ -4,7 +4,6 @@ using Sunny.UI;
 using System;
 using System.Linq;
 using BraneTec.constant;
-using BraneTec.dao;
 using BraneTec.utils;
 
 namespace BraneTec.bean

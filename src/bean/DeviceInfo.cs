@@ -53,7 +53,7 @@ namespace BraneTec.bean
             {
                 // Takes the part after the first ':'. With no ':' in senderId the serial is empty
                 // and the method returns null.
-                sn = senderId.Split(":").Length > 1 ? senderId.Split(":")[1] : "";
+                sn = senderId.Split(':').Length > 1 ? senderId.Split(':')[1] : "";
             }
 
             if (string.IsNullOrEmpty(sn))
@@ -76,7 +76,7 @@ namespace BraneTec.bean
             }
             // The ip is the fifth '/'-separated segment of the topic. The leading '/' gives an
             // empty first segment, so "/a/b/c/ip" yields "ip".
-            deviceInfo.ip = topic.Split("/").Length > 4 ? topic.Split("/")[4] : "";
+            deviceInfo.ip = topic.Split('/').Length > 4 ? topic.Split('/')[4] : "";
             deviceInfo.heartTime = DateTimeOffset.Now.ToUnixTimeSeconds();
             if (!string.IsNullOrEmpty(cmdBean.Version))
             {

@@ -1,7 +1,6 @@
 using BraneTec.bean;
 using BraneTec.constant;
 
-using Sunny.UI.Win32;
 
 using Common.listen;
 

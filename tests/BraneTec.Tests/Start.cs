@@ -1,0 +1,165 @@
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using Sunny.UI;
+using BraneTec.constant;
+using BraneTec.form;
+using BraneTec.utils;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BraneTec.Tests
+{
+    /// <summary>
+    /// One UI thread with a message loop for all forms, as the program has.
+    /// </summary>
+    public static class Ui
+    {
+        private static Form host;
+
+        static Ui()
+        {
+            // The thread must not touch Ui's statics before this constructor ends.
+            var ready = new ManualResetEvent(false);
+            Form form = null;
+            var thread = new Thread(() =>
+            {
+                form = new Form();
+                var handle = form.Handle;
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            host = form;
+        }
+
+        public static T Run<T>(Func<T> func) => (T)host.Invoke(func);
+
+        public static void Run(Action action) => host.Invoke(action);
+
+        // For calls that open a modal dialog.
+        public static void Post(Action action) => host.BeginInvoke(action);
+
+        public static bool Wait(Func<bool> condition, int ms = 10000)
+        {
+            var until = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < until)
+            {
+                if (Run(condition))
+                {
+                    return true;
+                }
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        public static Form Dialog(string text) => Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == text && form.Visible));
+
+        public static void Click(Control control) => Run(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty }));
+
+        public static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    /// <summary>
+    /// The cloud's HTTP API as the tests set it: answers by API path, and keeps what was asked.
+    /// </summary>
+    public class FakeCloud
+    {
+        public const string Url = "http://127.0.0.1:18080";
+        public readonly Dictionary<string, string> Answers = new Dictionary<string, string>();
+        public readonly List<(string path, JObject body, string sign, string timestamp)> Requests = new List<(string, JObject, string, string)>();
+        private readonly HttpListener listener = new HttpListener();
+
+        public FakeCloud()
+        {
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
+            new Thread(serve) { IsBackground = true }.Start();
+            // Mono's HttpListener reads the ANSI code page on its first request, which fails once
+            // the gateway has registered the code-page provider for GBK: take that request first.
+            try
+            {
+                new WebClient().DownloadString(Url + "/");
+            }
+            catch (WebException) { }
+        }
+
+        private void serve()
+        {
+            while (true)
+            {
+                var context = listener.GetContext();
+                string path = context.Request.Url.AbsolutePath;
+                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                lock (Requests)
+                {
+                    Requests.Add((path, body == "" ? null : JObject.Parse(body), context.Request.Headers["sign"], context.Request.Headers["timestamp"]));
+                }
+                byte[] answer;
+                if (path.EndsWith(".png"))
+                {
+                    var stream = new MemoryStream();
+                    new System.Drawing.Bitmap(4, 4).Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    answer = stream.ToArray();
+                }
+                else
+                {
+                    context.Response.StatusCode = Answers.ContainsKey(path) ? 200 : 404;
+                    answer = Encoding.UTF8.GetBytes(Answers.ContainsKey(path) ? Answers[path] : "");
+                }
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }
+        }
+
+        public JObject Last(string path)
+        {
+            lock (Requests)
+            {
+                return Requests.LastOrDefault(request => request.path == path).body;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The program as Program.Main joins it: a store bound, devices.json loaded, HomeForm open with
+    /// its broker on 1883 and its cloud client on a local hub.
+    /// </summary>
+    public class Gateway
+    {
+        public const int HubPort = 18830;
+        public const string StoreId = "ST01157410001";
+        public static readonly FakeCloud Cloud = new FakeCloud();
+        public static readonly MQTTHelper Hub = new MQTTHelper();
+        private static HomeForm home;
+
+        public static string Binding = "{\"errCode\":\"0\",\"errMsg\":\"操作成功\",\"data\":{\"productKey\":\"pk1\",\"deviceName\":\"EEEE57410001\",\"deviceSecret\":\"secret\",\"storeName\":\"测试店\",\"nickname\":\"店长\"}}";
+
+        public static HomeForm Home
+        {
+            get
+            {
+                if (home == null)
+                {
+                    Hub.CreateMQTTServerAndStart("127.0.0.1", HubPort, false).Wait();
+                    Cloud.Answers[Constant.getAgentInfoApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":{\"agentName\":\"王五\",\"agentPhone\":\"13800000000\",\"qrCode\":\"" + FakeCloud.Url + "/qr.png\"}}";
+                    Cloud.Answers[Constant.getMacDeviceListApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":[{\"deviceCode\":\"1157410002\",\"roomName\":\"101\"},{\"deviceCode\":\"1157410003\",\"roomName\":\"102\"}]}";
+                    Constant.init();
+                    Constant.httpPath = FakeCloud.Url;
+                    Constant.url = "127.0.0.1";
+                    Constant.port = HubPort;
+                    Assert.True(Constant.setConfig(JObject.Parse(Binding), StoreId));
+                    home = Ui.Run(() => new HomeForm());
+                    Ui.Run(() => home.Show());
+                    Assert.True(Ui.Wait(() => Ui.Field<List<UIButton>>(home, "btnList").Count == 2));
+                }
+                return home;
+            }
+        }
+    }
+}
