@@ -681,7 +681,7 @@ namespace BraneTec.utils
                         // case breaks, and the method returns null.
                         if (jsonObject["data"] != null && jsonObject["data"]["service_data"] != null && jsonObject["data"]["service_data"]["data"] != null)
                         {
-                            String cdmBeanKK = "{\"sn\":111,\"cmd\":\"Ctrlinfo\",\"data\":" + JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]) + "\"}";
+                            String cdmBeanKK = "{\"sn\":111,\"cmd\":\"Ctrlinfo\",\"data\":" + JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]) + "}";
                             return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), cdmBeanKK, deviceInfo);
                         }
                         break;

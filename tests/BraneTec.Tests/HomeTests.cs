@@ -54,11 +54,11 @@ namespace BraneTec.Tests
             Ui.Post(() => bind.ShowDialog());
             Ui.Wait(() => bind.Visible);
             Ui.Click(Ui.Field<Control>(bind, "bindButton"));
-            Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null));
+            Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null), "message");
             Ui.Run(() => Ui.Dialog("提示").Close());
             Ui.Run(() => Ui.Field<TextBox>(bind, "storeIdTextBox").Text = "AB1234567890");
             Ui.Click(Ui.Field<Control>(bind, "bindButton"));
-            Assert.True(Ui.Wait(() => bind.IsDisposed || !bind.Visible));
+            Assert.True(Ui.Wait(() => bind.IsDisposed || !bind.Visible), "closed");
             var settings = JObject.Parse(File.ReadAllText("settings.json"));
             Assert.Equal("1234567890", settings["DeviceMa"].ToString());
             Assert.Equal("EEEE57410001&pk1", settings["username"].ToString());

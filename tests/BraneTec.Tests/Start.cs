@@ -58,9 +58,9 @@ namespace BraneTec.Tests
             return false;
         }
 
-        public static Form Dialog(string text) => Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == text && form.Visible));
+        public static Form Dialog(string text) => Run(() => Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Text == text && form.Visible));
 
-        public static void Click(Control control) => Run(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty }));
+        public static void Click(Control control) => Post(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty }));
 
         public static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
