@@ -7,6 +7,8 @@ using Sunny.UI;
 using BraneTec.constant;
 using BraneTec.form;
 using BraneTec.utils;
+using MQTTnet;
+using MQTTnet.Client;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -127,6 +129,62 @@ namespace BraneTec.Tests
     }
 
     /// <summary>
+    /// An MQTT peer: a terminal on the gateway's broker, or the cloud on the hub.
+    /// </summary>
+    public class Peer
+    {
+        public readonly List<(string topic, string msg)> Got = new List<(string, string)>();
+        private readonly IMqttClient client = new MqttFactory().CreateMqttClient();
+
+        public Peer(int port, params string[] filters) : this(port, null, filters) { }
+
+        public Peer(int port, Action<JObject> reply, params string[] filters)
+        {
+            client.ApplicationMessageReceivedAsync += e =>
+            {
+                string msg = Encoding.UTF8.GetString(e.ApplicationMessage.Payload);
+                lock (Got)
+                {
+                    Got.Add((e.ApplicationMessage.Topic, msg));
+                }
+                reply?.Invoke(JObject.Parse(msg));
+                return Task.CompletedTask;
+            };
+            client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).WithClientId(Guid.NewGuid().ToString()).Build()).Wait();
+            foreach (string filter in filters)
+            {
+                client.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic(filter).Build(), CancellationToken.None).Wait();
+            }
+        }
+
+        public void Send(string topic, string msg) => client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(topic).WithPayload(msg).Build(), CancellationToken.None).Wait();
+
+        // The first message after `from` on topic, as JSON, or null after a few seconds.
+        public JObject Next(string topic, int from = 0, int ms = 8000)
+        {
+            var until = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < until)
+            {
+                lock (Got)
+                {
+                    var found = Got.Skip(from).FirstOrDefault(item => item.topic == topic);
+                    if (found.msg != null)
+                    {
+                        return JObject.Parse(found.msg);
+                    }
+                }
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        public int Count
+        {
+            get { lock (Got) return Got.Count; }
+        }
+    }
+
+    /// <summary>
     /// The program as Program.Main joins it: a store bound, devices.json loaded, HomeForm open with
     /// its broker on 1883 and its cloud client on a local hub.
     /// </summary>
@@ -136,6 +194,9 @@ namespace BraneTec.Tests
         public const string StoreId = "ST01157410001";
         public static readonly FakeCloud Cloud = new FakeCloud();
         public static readonly MQTTHelper Hub = new MQTTHelper();
+        public const string FromDev = "/pk1/EEEE57410001/user/fromDev";
+        public const string ToDev = "pk1/EEEE57410001/user/toDev";
+        public static Peer CloudPeer;
         private static HomeForm home;
 
         public static string Binding = "{\"errCode\":\"0\",\"errMsg\":\"操作成功\",\"data\":{\"productKey\":\"pk1\",\"deviceName\":\"EEEE57410001\",\"deviceSecret\":\"secret\",\"storeName\":\"测试店\",\"nickname\":\"店长\"}}";
@@ -147,6 +208,7 @@ namespace BraneTec.Tests
                 if (home == null)
                 {
                     Hub.CreateMQTTServerAndStart("127.0.0.1", HubPort, false).Wait();
+                    CloudPeer = new Peer(HubPort, Answer, FromDev);
                     Cloud.Answers[Constant.getAgentInfoApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":{\"agentName\":\"王五\",\"agentPhone\":\"13800000000\",\"qrCode\":\"" + FakeCloud.Url + "/qr.png\"}}";
                     Cloud.Answers[Constant.getMacDeviceListApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":[{\"deviceCode\":\"1157410002\",\"roomName\":\"101\"},{\"deviceCode\":\"1157410003\",\"roomName\":\"102\"}]}";
                     Constant.init();
@@ -160,6 +222,32 @@ namespace BraneTec.Tests
                 }
                 return home;
             }
+        }
+
+        /// <summary>
+        /// The cloud's answer to a request, as the cloud stand-in gives it: groups for A!, BG and
+        /// IF, the items of a group (icd * 10 + k) for AZ, BA and I!, else success.
+        /// </summary>
+        public static void Answer(JObject request)
+        {
+            var zkb = request["data"]["zkb_data"];
+            string c = zkb["c"].ToString();
+            if (c == "IP")
+            {
+                return;
+            }
+            JObject service = JObject.Parse("{\"errCode\":\"0\",\"errMsg\":\"ok\"}");
+            if (c == "A!" || c == "BG" || c == "IF")
+            {
+                service = JObject.Parse("{\"data\":{\"list\":[{\"icd\":\"1\",\"gp\":\"g1\"},{\"icd\":\"2\",\"gp\":\"g2\"}]}}");
+            }
+            else if (c == "AZ" || c == "BA" || c == "I!")
+            {
+                int icd = int.Parse(zkb["icd"].ToString());
+                var list = new JArray(Enumerable.Range(0, icd + 1).Select(k => c == "I!" ? new JObject { ["icd"] = icd * 10 + k, ["sname"] = "s" } : new JObject { ["ic"] = icd * 10 + k, ["name"] = "n", ["price"] = 1 }));
+                service = new JObject { ["data"] = new JObject { ["list"] = list } };
+            }
+            CloudPeer.Send(ToDev, new JObject { ["da"] = request["ma"], ["data"] = new JObject { ["command"] = c, ["zkb_data"] = zkb, ["service_data"] = service } }.ToString());
         }
     }
 }
