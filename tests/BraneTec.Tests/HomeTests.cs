@@ -66,5 +66,139 @@ namespace BraneTec.Tests
             Assert.True(Ui.Field<bool>(home, "needShowData"));
             Assert.True(Constant.setConfig(JObject.Parse(Gateway.Binding), Gateway.StoreId));
         }
+    
+
+        [Fact]
+        public void EmptyCloudDeviceListAsksForBinding()
+        {
+            Ui.Post(() => home.listen(1, true, JObject.Parse("{\"data\":[]}"), ""));
+            Assert.True(Ui.Wait(() => Ui.Dialog("绑定门店") != null));
+            Ui.Run(() => Ui.Dialog("绑定门店").Close());
+        }
+
+        [Fact]
+        public void DealerInfoFillsTheBottomBar()
+        {
+            Assert.Equal("代理商名称：王五", Text("uiLabel5"));
+            Assert.Equal("代理商电话：13800000000", Text("uiLabel7"));
+            Assert.NotNull(Ui.Run(() => Ui.Field<PictureBox>(home, "uiImageButton1").Image));
+        }
+
+        [Fact]
+        public void TilesShowEachDeviceAndTheAddTile()
+        {
+            Ui.Click(Ui.Field<Control>(home, "freshButton"));
+            Assert.True(Ui.Wait(() => Tiles.Count == 2));
+            Assert.Equal(new[] { "101", "102" }, Ui.Run(() => Tiles.Select(tile => tile.Text).OrderBy(text => text).ToArray()));
+            Assert.Contains(Ui.Run(() => Tiles[0].BackColor), new[] { Color.FromArgb(24, 144, 255), Color.FromArgb(122, 127, 139) });
+            Assert.Equal("添加设备", Ui.Run(() => Ui.Field<Button>(home, "addDeviceBtn").Text));
+        }
+
+        [Fact]
+        public void TileOpensItsDevicePageAndBackReturns()
+        {
+            int index = Ui.Run(() => Tiles.FindIndex(tile => tile.Text == "101"));
+            Ui.Click(Tiles[index]);
+            Assert.True(Ui.Wait(() => Text("leftMainLabel") == "101设备运行日志"));
+            Assert.StartsWith("设备号：1157410002", Text("rightMainLabel"));
+            Assert.True(Ui.Run(() => Ui.Field<Control>(home, "resetButton").Visible && Ui.Field<Control>(home, "backButton").Visible));
+            Ui.Click(Ui.Field<Control>(home, "backButton"));
+            Assert.True(Ui.Wait(() => Text("leftMainLabel") == "全店设备运行日志"));
+        }
+
+        [Fact]
+        public void AddedDeviceGetsATileAndKnownOrEmptyAreRefused()
+        {
+            Gateway.Cloud.Answers[Constant.addDeviceApi] = "{\"errCode\":\"0\",\"errMsg\":\"\"}";
+            var add = Ui.Run(() => new AddDeviceForm());
+            Ui.Post(() => add.ShowDialog());
+            Ui.Wait(() => add.Visible);
+            Ui.Click(Ui.Field<Control>(add, "okButton"));
+            Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null), "empty");
+            Ui.Run(() => Ui.Dialog("提示").Close());
+            Ui.Run(() => Ui.Field<TextBox>(add, "maTextBox").Text = "1157410002");
+            Ui.Run(() => Ui.Field<TextBox>(add, "roomTextBox").Text = "101");
+            Ui.Click(Ui.Field<Control>(add, "okButton"));
+            Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null), "known");
+            Ui.Run(() => Ui.Dialog("提示").Close());
+            Ui.Run(() => Ui.Field<TextBox>(add, "maTextBox").Text = "1157410005");
+            Ui.Run(() => Ui.Field<TextBox>(add, "roomTextBox").Text = "105");
+            Ui.Click(Ui.Field<Control>(add, "okButton"));
+            Assert.True(Ui.Wait(() => Tiles.Any(tile => tile.Text == "105")));
+            Assert.Equal("1157410005", Gateway.Cloud.Last(Constant.addDeviceApi)["deviceCode"].ToString());
+            Assert.True(Ui.Wait(() => !add.Visible));
+        }
+
+        [Fact]
+        public void UnboundDeviceLeavesTheCloudListAndItsTile()
+        {
+            Gateway.Cloud.Answers[Constant.registerDeviceApi] = "{\"errCode\":\"0\",\"errMsg\":\"\"}";
+            DeviceInfo.saveDeviceByHttpAddDevice("1157410006", "106");
+            int index = Ui.Run(() => Tiles.FindIndex(tile => tile.Text == "106"));
+            Ui.Click(Tiles[index]);
+            Assert.True(Ui.Wait(() => Text("leftMainLabel") == "106设备运行日志"));
+            var del = Ui.Run(() => new DelDeviceForm(DeviceBean.GetDevice().First(device => device.id == "1157410006"), home));
+            Ui.Post(() => del.ShowDialog());
+            Ui.Wait(() => del.Visible);
+            Ui.Click(Ui.Field<Control>(del, "okButton"));
+            Assert.True(Ui.Wait(() => !Tiles.Any(tile => tile.Text == "106")));
+            Assert.DoesNotContain("1157410006", Gateway.Cloud.Last(Constant.registerDeviceApi)["devices"].Select(device => device["deviceCode"].ToString()));
+            Assert.Contains("1157410002", Gateway.Cloud.Last(Constant.registerDeviceApi)["devices"].Select(device => device["deviceCode"].ToString()));
+            Assert.Equal("全店设备运行日志", Text("leftMainLabel"));
+        }
+
+        [Fact]
+        public void RunLogShowsTheSelectedDevicesLinesOnly()
+        {
+            int index = Ui.Run(() => Tiles.FindIndex(tile => tile.Text == "101"));
+            Ui.Click(Tiles[index]);
+            Assert.True(Ui.Wait(() => Text("leftMainLabel") == "101设备运行日志"));
+            LogUtil.WriteLog(LogUtil.deviceToType, "mine\t/misara/upload/EEEE44FCACD2/192.168.16.5");
+            LogUtil.WriteLog(LogUtil.deviceToType, "other\t/misara/upload/EEEE44FCACD3/192.168.16.6");
+            var items = Ui.Field<ListView>(home, "logListView").Items;
+            Assert.True(Ui.Wait(() => items.Count > 0 && items[1].Text.StartsWith("mine")));
+            Assert.DoesNotContain(Ui.Run(() => items.Cast<ListViewItem>().Select(item => item.Text).ToList()), text => text.StartsWith("other"));
+            Ui.Click(Ui.Field<Control>(home, "backButton"));
+            Assert.True(Ui.Wait(() => items.Cast<ListViewItem>().Any(item => item.Text.StartsWith("other"))));
+        }
+
+        [Fact]
+        public void UpdatePromptForANewerVersion()
+        {
+            Gateway.Cloud.Answers["/update.xml"] = "<item><version>9.9.9.9</version><url>http://127.0.0.1:18080/download</url></item>";
+            AutoUpdateUtil.AutoUpdaterStarter();
+            Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null));
+            Gateway.Cloud.Answers.Remove("/update.xml");
+            Ui.Run(() => Ui.Dialog("提示").Close());
+        }
+
+        [Fact]
+        public void ResizeScalesControlsAndReflowsColumns()
+        {
+            var panel = Ui.Field<Control>(home, "rightuiPanel");
+            int width = Ui.Run(() => panel.Width);
+            Ui.Run(() => home.Size = new Size(home.Width * 2, home.Height));
+            Assert.InRange(Ui.Run(() => panel.Width), width * 2 - 2, width * 2 + 2);
+            Assert.True(Ui.Field<int>(home, "allCol") > 3);
+            Ui.Run(() => home.Size = new Size(home.Width / 2, home.Height));
+            Assert.Equal(3, Ui.Field<int>(home, "allCol"));
+        }
+
+        [Fact]
+        public void CloseAsksAndOnlyOkLogs()
+        {
+            var closing = typeof(HomeForm).GetMethod("HomeForm_FormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            foreach (var answer in new[] { DialogResult.Cancel, DialogResult.OK })
+            {
+                var e = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                bool done = false;
+                Ui.Post(() => done = closing.Invoke(home, new object[] { home, e }) == null);
+                Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null));
+                Ui.Run(() => Ui.Dialog("提示").Controls.OfType<Button>().First(button => button.Text == answer.ToString()).PerformClick());
+                Assert.True(Ui.Wait(() => done));
+                Assert.Equal(answer == DialogResult.Cancel, e.Cancel);
+            }
+            Assert.Contains("关闭应用！", File.ReadAllText(Path.Combine("logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log")));
+        }
     }
 }
