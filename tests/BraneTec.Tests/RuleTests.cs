@@ -144,5 +144,78 @@ namespace BraneTec.Tests
             Assert.Equal(new[] { "1157410002", "1157410003", "1157410004", "" }, last);
             Assert.Contains("/misara/upload/EEEE44FCACD2", File.ReadAllText(Path.Combine("logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log")));
         }
+    
+
+        [Fact]
+        public void RequestsWithoutDataOrOutsideClassOneToFourSendNoExtraField()
+        {
+            var device = DeviceInfo.getDeviceInfo("1157410002");
+            Assert.Null(DeviceUtil.getTopicMsg(new CmdBean { cmd = "signIn" }, device));
+            Assert.Null(DeviceUtil.getTopicMsg(new CmdBean { cmd = "heartBeat", data = "" }, device));
+            foreach (string clockClass in new[] { "0", "5" })
+            {
+                var zkb = JObject.Parse(DeviceUtil.getTopicMsg(new CmdBean { cmd = "arrServAsk", data = "s:1;class:" + clockClass + ";appo:0;t:7;" }, device).msg)["data"]["zkb_data"];
+                Assert.Equal(new[] { "c", "turnsClock", "icd" }, ((JObject)zkb).Properties().Select(property => property.Name));
+            }
+        }
+
+        private class Http : HttpListen
+        {
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public bool IsSuccess;
+            public JObject Result;
+            public string Msg;
+
+            public void listen(int tag, bool isSuccess, JObject result, string msg)
+            {
+                IsSuccess = isSuccess;
+                Result = result;
+                Msg = msg;
+                Done.Set();
+            }
+        }
+
+        [Fact]
+        public void CloudCallFailsOnErrorCodeOrNoServer()
+        {
+            var cloud = Gateway.Cloud;
+            string httpPath = Constant.httpPath;
+            Constant.httpPath = FakeCloud.Url;
+            cloud.Answers[Constant.addDeviceApi] = "{\"errCode\":\"1\",\"errMsg\":\"设备已存在\"}";
+            var http = new Http();
+            CloudUtil.addDevice("1157410002", "101", http, 0);
+            Assert.True(http.Done.WaitOne(5000));
+            Assert.False(http.IsSuccess);
+            Assert.Equal("设备已存在", http.Msg);
+            var request = cloud.Requests.Last();
+            Assert.Equal(Constant.getSign(request.timestamp, Constant.addDeviceApi), request.sign);
+            Constant.httpPath = "http://127.0.0.1:1";
+            http = new Http();
+            CloudUtil.getAgentInfo("x", http, 0);
+            Assert.True(http.Done.WaitOne(5000));
+            Constant.httpPath = httpPath;
+            Assert.False(http.IsSuccess);
+            Assert.Null(http.Result);
+            Assert.False(string.IsNullOrEmpty(http.Msg));
+        }
+
+        [Fact]
+        public void BrokerAndClientControl()
+        {
+            var server = new MQTTHelper();
+            server.CreateMQTTServerAndStart("127.0.0.1", 18831, true).Wait();
+            var client = new MQTTHelper();
+            client.CreateMQTTClientAndStart("c24", "127.0.0.1", 18831, "", "").Wait();
+            Assert.Equal("c24", Assert.Single(server.GetClientsAsync()).Id);
+            server.GetClientsAsync()[0].DisconnectAsync().Wait();
+            Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg == "MQTTClient重连成功！")));
+            Assert.True(Ui.Wait(() => server.GetClientsAsync().Count == 1));
+            client.UnsubscribeAsync_Client(TopicInfo.getToDevTopic());
+            Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg.StartsWith("客户端c24退订了"))));
+            client.DisconnectAsync_Client().Wait();
+            Assert.True(Ui.Wait(() => server.GetClientsAsync().Count == 0));
+            server.StopMQTTServer().Wait();
+            Assert.False(server.checkStart());
+        }
     }
 }
