@@ -47,6 +47,13 @@ namespace BraneTec.form
             }
         }
 
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            //关闭后释放窗体，不留给终结器（Mono 在终结时会用已释放的字体重新布局而崩溃）
+            BeginInvoke(new Action(Dispose));
+        }
+
         private void InitializeComponent()
         {
             this.infoLabel = new UILabel();

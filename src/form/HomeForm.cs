@@ -166,8 +166,9 @@ namespace BraneTec.form
             }
             addDeviceBtn = getAddDeviceBtn(0);
             leftuiPanel.Controls.Add(addDeviceBtn);
-            // Clearing the panel also removes freshButton's z-order, so it is brought back on top
-            // of the new tiles.
+            // Clearing the panel also removes freshButton, so it is added back on top of the new
+            // tiles.
+            leftuiPanel.Controls.Add(freshButton);
             freshButton.BringToFront();
         }
 
@@ -403,6 +404,7 @@ namespace BraneTec.form
         /// </summary>
         private void setLog()
         {
+            var deviceId = btnPosition == -1 ? "" : deviceList[btnPosition].id;
             if (!ArrayEx.IsNullOrEmpty(deviceLog.logList))
             {
                 for (int i = deviceLog.logList.Count - 1; i >= 0; i--)
@@ -410,6 +412,10 @@ namespace BraneTec.form
                     if (logListView.Items.Count >= logListItemsCount)
                     {
                         break;
+                    }
+                    if (deviceLog.logList[i].ma != deviceId && deviceId != "")
+                    {
+                        continue;
                     }
                     logListView.Items.Insert(0, deviceLog.logList[i].msg);
                     logListView.Items.Insert(0, deviceLog.logList[i].time);

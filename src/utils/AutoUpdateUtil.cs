@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -17,6 +18,8 @@ namespace BraneTec.utils
         /// </summary>
         public static void AutoUpdaterStarter()
         {
+            //提示框在调用线程（界面线程）显示
+            SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext();
             Task.Run(() =>
             {
                 try
@@ -29,9 +32,15 @@ namespace BraneTec.utils
                     }
                     XElement item = XElement.Parse(xml);
                     string version = item.Element("version").Value;
-                    if (isNewVersion(version) && MessageBox.Show("发现新版本 " + version + "，是否更新？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
+                    if (isNewVersion(version))
                     {
-                        Process.Start(item.Element("url").Value);
+                        context.Post(state =>
+                        {
+                            if (MessageBox.Show("发现新版本 " + version + "，是否更新？", "提示", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
+                            {
+                                Process.Start(item.Element("url").Value);
+                            }
+                        }, null);
                     }
                 }
                 catch (Exception ex)

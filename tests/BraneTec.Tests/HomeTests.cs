@@ -92,6 +92,7 @@ namespace BraneTec.Tests
             Assert.Equal(new[] { "101", "102" }, Ui.Run(() => Tiles.Select(tile => tile.Text).OrderBy(text => text).ToArray()));
             Assert.Contains(Ui.Run(() => Tiles[0].BackColor), new[] { Color.FromArgb(24, 144, 255), Color.FromArgb(122, 127, 139) });
             Assert.Equal("添加设备", Ui.Run(() => Ui.Field<Button>(home, "addDeviceBtn").Text));
+            Assert.Same(Ui.Field<Control>(home, "leftuiPanel"), Ui.Run(() => Ui.Field<Control>(home, "freshButton").Parent));
         }
 
         [Fact]
@@ -150,23 +151,27 @@ namespace BraneTec.Tests
         [Fact]
         public void RunLogShowsTheSelectedDevicesLinesOnly()
         {
+            LogUtil.WriteLog(LogUtil.deviceToType, "mine\t/misara/upload/EEEE44FCACD2/192.168.16.5");
+            LogUtil.WriteLog(LogUtil.deviceToType, "other\t/misara/upload/EEEE44FCACD3/192.168.16.6");
             int index = Ui.Run(() => Tiles.FindIndex(tile => tile.Text == "101"));
             Ui.Click(Tiles[index]);
             Assert.True(Ui.Wait(() => Text("leftMainLabel") == "101设备运行日志"));
-            LogUtil.WriteLog(LogUtil.deviceToType, "mine\t/misara/upload/EEEE44FCACD2/192.168.16.5");
-            LogUtil.WriteLog(LogUtil.deviceToType, "other\t/misara/upload/EEEE44FCACD3/192.168.16.6");
+            LogUtil.WriteLog(LogUtil.deviceToType, "mine too\t/misara/upload/EEEE44FCACD2/192.168.16.5");
+            LogUtil.WriteLog(LogUtil.deviceToType, "other too\t/misara/upload/EEEE44FCACD3/192.168.16.6");
             var items = Ui.Field<ListView>(home, "logListView").Items;
-            Assert.True(Ui.Wait(() => items.Count > 0 && items[1].Text.StartsWith("mine")));
-            Assert.DoesNotContain(Ui.Run(() => items.Cast<ListViewItem>().Select(item => item.Text).ToList()), text => text.StartsWith("other"));
+            Assert.True(Ui.Wait(() => items[1].Text.StartsWith("mine too")));
+            var texts = Ui.Run(() => items.Cast<ListViewItem>().Select(item => item.Text).ToList());
+            Assert.Contains(texts, text => text.StartsWith("mine\t"));
+            Assert.DoesNotContain(texts, text => text.StartsWith("other"));
             Ui.Click(Ui.Field<Control>(home, "backButton"));
-            Assert.True(Ui.Wait(() => items.Cast<ListViewItem>().Any(item => item.Text.StartsWith("other"))));
+            Assert.True(Ui.Wait(() => items.Cast<ListViewItem>().Count(item => item.Text.StartsWith("other")) == 2));
         }
 
         [Fact]
         public void UpdatePromptForANewerVersion()
         {
             Gateway.Cloud.Answers["/update.xml"] = "<item><version>9.9.9.9</version><url>http://127.0.0.1:18080/download</url></item>";
-            AutoUpdateUtil.AutoUpdaterStarter();
+            Ui.Run(AutoUpdateUtil.AutoUpdaterStarter);
             Assert.True(Ui.Wait(() => Ui.Dialog("提示") != null));
             Gateway.Cloud.Answers.Remove("/update.xml");
             Ui.Run(() => Ui.Dialog("提示").Close());
