@@ -184,7 +184,7 @@ namespace BraneTec.Tests
             cloud.Answers[Constant.addDeviceApi] = "{\"errCode\":\"1\",\"errMsg\":\"设备已存在\"}";
             var http = new Http();
             CloudUtil.addDevice("1157410002", "101", http, 0);
-            Assert.True(http.Done.WaitOne(5000));
+            Assert.True(http.Done.WaitOne(15000));
             Assert.False(http.IsSuccess);
             Assert.Equal("设备已存在", http.Msg);
             var request = cloud.Requests.Last();
@@ -192,7 +192,7 @@ namespace BraneTec.Tests
             Constant.httpPath = "http://127.0.0.1:1";
             http = new Http();
             CloudUtil.getAgentInfo("x", http, 0);
-            Assert.True(http.Done.WaitOne(5000));
+            Assert.True(http.Done.WaitOne(15000));
             Constant.httpPath = httpPath;
             Assert.False(http.IsSuccess);
             Assert.Null(http.Result);

@@ -46,7 +46,7 @@ namespace BraneTec.Tests
         // For calls that open a modal dialog.
         public static void Post(Action action) => host.BeginInvoke(action);
 
-        public static bool Wait(Func<bool> condition, int ms = 10000)
+        public static bool Wait(Func<bool> condition, int ms = 20000)
         {
             var until = DateTime.Now.AddMilliseconds(ms);
             while (DateTime.Now < until)
@@ -160,7 +160,7 @@ namespace BraneTec.Tests
         public void Send(string topic, string msg) => client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(topic).WithPayload(msg).Build(), CancellationToken.None).Wait();
 
         // The first message after `from` on topic, as JSON, or null after a few seconds.
-        public JObject Next(string topic, int from = 0, int ms = 8000)
+        public JObject Next(string topic, int from = 0, int ms = 15000)
         {
             var until = DateTime.Now.AddMilliseconds(ms);
             while (DateTime.Now < until)

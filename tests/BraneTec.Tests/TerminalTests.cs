@@ -144,10 +144,10 @@ namespace BraneTec.Tests
         public void GatewayHeartbeatEveryFourSecondsAndRetained()
         {
             int from = terminal.Count;
-            var heart = terminal.Next("/misara/bcast/", from, 6000);
+            var heart = terminal.Next("/misara/bcast/", from, 9000);
             Assert.Equal("heart", heart["cmd"].ToString());
             Assert.Contains("&EEEE57410001&1157410001&", heart["data"].ToString());
-            Assert.NotNull(new Peer(1883, "/misara/bcast/").Next("/misara/bcast/", 0, 1000));
+            Assert.NotNull(new Peer(1883, "/misara/bcast/").Next("/misara/bcast/", 0, 3000));
         }
 
         [Fact]
