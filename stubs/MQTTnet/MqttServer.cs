@@ -122,8 +122,6 @@ namespace MQTTnet.Server
             this.connection = connection;
         }
 
-        public string Id => connection.Session.ClientId;
-
         public Task DisconnectAsync()
         {
             connection.Close();

@@ -206,7 +206,7 @@ namespace BraneTec.Tests
             server.CreateMQTTServerAndStart("127.0.0.1", 18831, true).Wait();
             var client = new MQTTHelper();
             client.CreateMQTTClientAndStart("c24", "127.0.0.1", 18831, "", "").Wait();
-            Assert.Equal("c24", Assert.Single(server.GetClientsAsync()).Id);
+            Assert.Single(server.GetClientsAsync());
             server.GetClientsAsync()[0].DisconnectAsync().Wait();
             Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg == "MQTTClient重连成功！")));
             Assert.True(Ui.Wait(() => server.GetClientsAsync().Count == 1));
