@@ -140,9 +140,8 @@ namespace BraneTec.bean
                     }
                     else
                     {
-                        // This read happens before the null check on data below, so a missing data
-                        // object throws here instead of reaching that check.
-                        if (jsonObject["data"]["service_data"]["data"]["isTwinkle"] == null)
+                        // Without isTwinkle here or in data, or without data, there is no sign to send.
+                        if (jsonObject["data"]["service_data"]["data"]?["isTwinkle"] == null)
                         {
                             return null;
                         }

@@ -84,7 +84,7 @@ namespace BraneTec.bean
             }
             // The room is the text between the first ':' and the first ';', so "Room:201;" gives
             // "201". Without a ';' after the ':' the length is negative and Substring throws.
-            if (cmdBean.data.Contains("Room"))
+            if (cmdBean.data != null && cmdBean.data.Contains("Room"))
             {
                 deviceInfo.roomNum = cmdBean.data.Substring(cmdBean.data.IndexOf(':') + 1, cmdBean.data.IndexOf(';') - cmdBean.data.IndexOf(':') - 1);
             }

@@ -76,9 +76,8 @@ namespace BraneTec.bean
                         }
                     }
                     fileInfo.Command_Btn_Map_t = menuMapValueInfos;
-                    // Throws when zkbMenuPageList is absent, even though the block above tolerates
-                    // that case.
-                    fileInfo.Map_Num = info["zkbMenuPageList"].Count();
+                    // One entry per page, so a role without zkbMenuPageList has no pages.
+                    fileInfo.Map_Num = menuMapInfos.Count;
                     fileInfo.Command_Btn_Map_Info_t = menuMapInfos;
                     menuInfo.File = fileInfo;
                     arrayList.Add(menuInfo);

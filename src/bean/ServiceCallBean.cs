@@ -82,8 +82,8 @@ namespace BraneTec.bean
                             {
                                 // An empty group gets End = Begin - 1, an empty range. The next
                                 // group starts from that same Begin.
-                                item.Begin = goodsList[i - 1].Begin;
-                                item.End = goodsList[i - 1].Begin - 1;
+                                item.Begin = goodsList[i - 1].End + 1;
+                                item.End = goodsList[i - 1].End;
                             }
                             else
                             {

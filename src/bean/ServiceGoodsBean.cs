@@ -4,8 +4,8 @@ using Newtonsoft.Json.Linq;
 namespace BraneTec.bean
 {
     /// <summary>
-    /// Goods list with the same range layout as ServiceCallBean. Empty item arrays are ignored
-    /// here, so no empty ranges are created.
+    /// Goods list with the same range layout as ServiceCallBean. An empty item array gives its
+    /// group an empty range, End = Begin - 1.
     /// </summary>
     public class ServiceGoodsBean
     {
@@ -51,7 +51,7 @@ namespace BraneTec.bean
             }
             // Items are taken from "ic", "name" and "price". A non-numeric field makes the parse
             // throw.
-            if (itemInfo != null && itemInfo.Count > 0 && zkb != null)
+            if (itemInfo != null && zkb != null)
             {
                 List<ServiceItemInfo> itemList = bean.Call_Service_Goods_t;
                 if (itemList == null)

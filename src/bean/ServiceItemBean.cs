@@ -50,7 +50,7 @@ namespace BraneTec.bean
                 bean.Good_Item_Num = list.Count;
                 bean.Good_Item_t = list;
             }
-            if (itemInfo != null && itemInfo.Count > 0 && zkb != null)
+            if (itemInfo != null && zkb != null)
             {
                 List<ServiceItemInfo> itemList = bean.Goods_t;
                 if(itemList == null)

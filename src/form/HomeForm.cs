@@ -151,6 +151,9 @@ namespace BraneTec.form
         public void setDeviceList()
         {
             deviceList = DeviceBean.GetDevice();
+            btnList.ForEach(button => { button.Font.Dispose(); button.Dispose(); });
+            addDeviceBtn?.Font.Dispose();
+            addDeviceBtn?.Dispose();
             leftuiPanel.Controls.Clear();
             btnList.Clear();
             if (!ArrayEx.IsNullOrEmpty(deviceList))
@@ -170,6 +173,9 @@ namespace BraneTec.form
             // tiles.
             leftuiPanel.Controls.Add(freshButton);
             freshButton.BringToFront();
+            // The new tiles carry no selection, so the whole-shop page is shown again.
+            this.btnPosition = -1;
+            showPage(0);
         }
 
         private Button getAddDeviceBtn(int position)
@@ -399,8 +405,8 @@ namespace BraneTec.form
 
         /// <summary>
         /// Each log entry takes two rows, with the time above the message, so the 800-row cap shows
-        /// at most 400 entries. Walking backwards and inserting at 0 leaves the earliest buffered
-        /// entry at the top.
+        /// at most 400 entries. Walking backwards and adding at the end leaves the latest buffered
+        /// entry at the top, as insetLog puts it.
         /// </summary>
         private void setLog()
         {
@@ -417,8 +423,8 @@ namespace BraneTec.form
                     {
                         continue;
                     }
-                    logListView.Items.Insert(0, deviceLog.logList[i].msg);
-                    logListView.Items.Insert(0, deviceLog.logList[i].time);
+                    logListView.Items.Add(deviceLog.logList[i].time);
+                    logListView.Items.Add(deviceLog.logList[i].msg);
                 }
             }
         }
@@ -436,8 +442,8 @@ namespace BraneTec.form
                 // removed first so the lower index still points at the intended row.
                 if (logListView.Items.Count > logListItemsCount)
                 {
+                    logListView.Items.RemoveAt(logListItemsCount + 1);
                     logListView.Items.RemoveAt(logListItemsCount);
-                    logListView.Items.RemoveAt(logListItemsCount - 1);
                 }
                 // The message is inserted first and the time second, so the time ends up above its
                 // message.

@@ -118,7 +118,7 @@ namespace BraneTec.utils
                             cloudBean["data"]["zkb_data"]["icd"] = cloudBeanData["s"];
                             JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "id", cloudBeanData["id"]);
                             JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "cardNum", cloudBeanData["id"]);
-                            JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "cardNum", cloudBeanData["card"]);
+                            JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "handNum", cloudBeanData["card"]);
                             // Only a class from 1 to 4 writes an extra field, and DictUtil chooses
                             // that field's name from the class and appo. Any other class leaves
                             // the field out. A class that is not an integer, or a missing appo,
@@ -146,7 +146,7 @@ namespace BraneTec.utils
                             cloudBean["data"]["zkb_data"]["icd"] = cloudBeanData["s"];
                             JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "id", cloudBeanData["id"]);
                             JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "cardNum", cloudBeanData["id"]);
-                            JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "cardNum", cloudBeanData["card"]);
+                            JObjectUtil.setKeyValue((JObject)cloudBean["data"]["zkb_data"], "handNum", cloudBeanData["card"]);
                             // Same rule as arrServAsk: only class 1 to 4 adds the field that
                             // DictUtil names. A class that does not parse ends in a null result
                             // through the catch.
@@ -551,7 +551,7 @@ namespace BraneTec.utils
                         // The panel info is only forwarded when the built command has a data
                         // member; otherwise the method returns null.
                         cloudBean = CmdBean.getCmdBeanByDP("pannelInfo", deviceInfo.sn, jsonObject);
-                        if (cloudBean["data"] != null && cloudBean["data"] != null) {
+                        if (cloudBean?["data"] != null && cloudBean["data"] != null) {
                             return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), JsonConvert.SerializeObject(cloudBean), deviceInfo);
                         }
                         return null;

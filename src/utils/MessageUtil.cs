@@ -71,7 +71,7 @@ namespace BraneTec.utils
                 JObject jo = JsonConvert.DeserializeObject<JObject>(payload);
                 if (jo != null && jo["data"] != null)
                 {
-                    if (string.IsNullOrEmpty(jo["data"]["command"].ToString()))
+                    if (string.IsNullOrEmpty(jo["data"]["command"]?.ToString()))
                     {
                         if (jo["fi"] != null)
                         {
@@ -184,9 +184,9 @@ namespace BraneTec.utils
 
                     if (jo != null)
                     {
-                        cmdBean.Version = jo["version"].ToString();
+                        cmdBean.Version = jo["version"]?.ToString();
                     }
-                    cmdBean.data = cmdBean.data.Replace("roomNum", "Room");
+                    cmdBean.data = cmdBean.data?.Replace("roomNum", "Room");
 
                     if (cmdBean != null && !string.IsNullOrEmpty(cmdBean.cmd))
                     {

@@ -46,6 +46,8 @@ namespace BraneTec.utils
                 _MqttServer.ClientUnsubscribedTopicAsync += ClientUnsubscribedTopicHandle;
                 //客户端发送消息
                 _MqttServer.ApplicationMessageNotConsumedAsync += ApplicationMessageNotConsumedHandle;
+                //验证连接的账号密码
+                _MqttServer.ValidatingConnectionAsync += ValidatingConnectionHandle;
 
 
                 await _MqttServer.StartAsync();
@@ -109,6 +111,8 @@ namespace BraneTec.utils
                 _MqttServer.ClientUnsubscribedTopicAsync += ClientUnsubscribedTopicHandle;
                 //客户端发送消息
                 _MqttServer.ApplicationMessageNotConsumedAsync += ApplicationMessageNotConsumedHandle;
+                //验证连接的账号密码
+                _MqttServer.ValidatingConnectionAsync += ValidatingConnectionHandle;
 
 
                 await _MqttServer.StartAsync();
@@ -151,6 +155,7 @@ namespace BraneTec.utils
                     await clientStatus.DisconnectAsync();
                 }
                 await _MqttServer.StopAsync();
+                _MqttServer.Dispose();
                 _MqttServer = null;
                 listen?.listen(0, false, "关闭MQTTServer成功！");
                 LogUtil.WriteLog(LogUtil.deviceServiceType, "关闭MQTTServer成功！");
@@ -211,7 +216,10 @@ namespace BraneTec.utils
                     LogUtil.WriteLog(LogUtil.deviceServiceType, "SendMessage失败!服务器未开启  \t" + msg);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogUtil.CatchLog("MQTTHelper.SendMessage", ex);
+            }
 
             return Task.CompletedTask;
         }
@@ -290,6 +298,7 @@ namespace BraneTec.utils
         {
             if (!(arg.UserName == "Admin" && arg.Password == "<password>"))
             {
+                arg.ReasonCode = MqttConnectReasonCode.BadUserNameOrPassword;
             }
             return Task.CompletedTask;
         }
@@ -425,6 +434,8 @@ namespace BraneTec.utils
             {
                 if (_MqttClient != null && _MqttClient.IsConnected)
                 {
+                    //主动断开，不再自动重连
+                    _MqttClient.DisconnectedAsync -= DisconnectedHandle;
                     await _MqttClient.DisconnectAsync();
                     _MqttClient.Dispose();
                     _MqttClient = null;

@@ -16,6 +16,13 @@ namespace MQTTnet.Protocol
         AtLeastOnce = 1,
         ExactlyOnce = 2
     }
+
+    // MQTT 5 CONNACK reason codes.
+    public enum MqttConnectReasonCode
+    {
+        Success = 0,
+        BadUserNameOrPassword = 0x86
+    }
 }
 
 namespace MQTTnet.Formatter

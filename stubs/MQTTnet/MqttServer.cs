@@ -101,6 +101,8 @@ namespace MQTTnet.Server
         public string UserName { get; internal set; }
 
         public string Password { get; internal set; }
+
+        public MqttConnectReasonCode ReasonCode { get; set; }
     }
 
     public sealed class InjectedMqttApplicationMessage
@@ -157,6 +159,8 @@ namespace MQTTnet.Server
 
         public event Func<ApplicationMessageNotConsumedEventArgs, Task> ApplicationMessageNotConsumedAsync;
 
+        public event Func<ValidatingConnectionEventArgs, Task> ValidatingConnectionAsync;
+
         public bool IsStarted { get; private set; }
 
         public async Task StartAsync()
@@ -192,6 +196,11 @@ namespace MQTTnet.Server
                 c.Close();
             }
             await MqttPacket.RaiseAsync(StoppedAsync, EventArgs.Empty).ConfigureAwait(false);
+        }
+
+        public void Dispose()
+        {
+            StopAsync().GetAwaiter().GetResult();
         }
 
         public Task<IList<MqttClientStatus>> GetClientsAsync()
@@ -292,6 +301,14 @@ namespace MQTTnet.Server
                 p.Bin();
             }
             string user = (flags & 0x80) != 0 ? p.Str() : null;
+            var validating = new ValidatingConnectionEventArgs { ClientId = id, UserName = user, Password = (flags & 0x40) != 0 ? p.Str() : null };
+            Raise(ValidatingConnectionAsync, validating);
+            if (validating.ReasonCode != MqttConnectReasonCode.Success)
+            {
+                // Refused: the reason code (MQTT 5), or 0x04 bad user name or password (3.1.1).
+                c.Send(c.V5 ? new byte[] { 0x20, 3, 0, (byte)validating.ReasonCode, 0 } : new byte[] { 0x20, 2, 0, 4 });
+                return false;
+            }
             bool clean = (flags & 0x02) != 0 || !options.PersistentSessions;
             bool assigned = id.Length == 0;
             if (assigned)

@@ -22,7 +22,7 @@ namespace BraneTec.Tests
         public void StartOpensBrokerAndSubscribesTheCloudClient()
         {
             Assert.True(MessageUtil.deviceHelper.checkStart());
-            Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg.Contains("订阅了'pk1/EEEE57410001/user/toDev"))));
+            Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg == "MQTTClient执行了订阅'pk1/EEEE57410001/user/toDev'成功！")));
         }
 
         [Fact]
@@ -87,8 +87,9 @@ namespace BraneTec.Tests
         [Fact]
         public void TilesShowEachDeviceAndTheAddTile()
         {
+            var old = Ui.Run(() => Tiles[0]);
             Ui.Click(Ui.Field<Control>(home, "freshButton"));
-            Assert.True(Ui.Wait(() => Tiles.Count == 2));
+            Assert.True(Ui.Wait(() => Tiles.Count == 2 && Tiles[0] != old));
             Assert.Equal(new[] { "101", "102" }, Ui.Run(() => Tiles.Select(tile => tile.Text).OrderBy(text => text).ToArray()));
             Assert.Contains(Ui.Run(() => Tiles[0].BackColor), new[] { Color.FromArgb(24, 144, 255), Color.FromArgb(122, 127, 139) });
             Assert.Equal("添加设备", Ui.Run(() => Ui.Field<Button>(home, "addDeviceBtn").Text));
@@ -105,6 +106,16 @@ namespace BraneTec.Tests
             Assert.True(Ui.Run(() => Ui.Field<Control>(home, "resetButton").Visible && Ui.Field<Control>(home, "backButton").Visible));
             Ui.Click(Ui.Field<Control>(home, "backButton"));
             Assert.True(Ui.Wait(() => Text("leftMainLabel") == "全店设备运行日志"));
+            // A device the refreshed cloud list no longer has: back to the whole shop.
+            DeviceInfo.saveDeviceByHttpAddDevice("1157410007", "107");
+            index = Ui.Run(() => Tiles.FindIndex(tile => tile.Text == "107"));
+            Ui.Click(Tiles[index]);
+            Assert.True(Ui.Wait(() => Text("leftMainLabel") == "107设备运行日志"));
+            Ui.Click(Ui.Field<Control>(home, "freshButton"));
+            Assert.True(Ui.Wait(() => Tiles.Count == 2));
+            Assert.Equal("全店设备运行日志", Text("leftMainLabel"));
+            LogUtil.WriteLog(LogUtil.deviceToType, "after refresh\t/misara/upload/EEEE44FCACD2/192.168.16.5");
+            Assert.True(Ui.Wait(() => Ui.Field<ListView>(home, "logListView").Items[1].Text.StartsWith("after refresh")));
         }
 
         [Fact]
@@ -165,6 +176,24 @@ namespace BraneTec.Tests
             Assert.DoesNotContain(texts, text => text.StartsWith("other"));
             Ui.Click(Ui.Field<Control>(home, "backButton"));
             Assert.True(Ui.Wait(() => items.Cast<ListViewItem>().Count(item => item.Text.StartsWith("other")) == 2));
+            // Past the cap the bottom pair goes: each time stays above its own message.
+            var cap = typeof(HomeForm).GetField("logListItemsCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Ui.Run(() => cap.SetValue(home, 10));
+            try
+            {
+                Ui.Click(Ui.Field<Control>(home, "backButton"));
+                Assert.True(Ui.Wait(() => items.Count == 10));
+                for (int i = 0; i < 8; i++)
+                {
+                    LogUtil.WriteLog(LogUtil.deviceToType, "fill " + i);
+                }
+                Assert.True(Ui.Wait(() => items[1].Text == "fill 7"));
+                Assert.Equal(new[] { "fill 3", "fill 2" }, Ui.Run(() => new[] { items[9].Text, items[11].Text }));
+            }
+            finally
+            {
+                Ui.Run(() => cap.SetValue(home, 800));
+            }
         }
 
         [Fact]

@@ -204,8 +204,10 @@ namespace BraneTec.Tests
         {
             var server = new MQTTHelper();
             server.CreateMQTTServerAndStart("127.0.0.1", 18831, true).Wait();
+            var anonymous = new MQTTnet.MqttFactory().CreateMqttClient();
+            Assert.ThrowsAny<Exception>(() => anonymous.ConnectAsync(new MQTTnet.Client.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 18831).Build()).Wait());
             var client = new MQTTHelper();
-            client.CreateMQTTClientAndStart("c24", "127.0.0.1", 18831, "", "").Wait();
+            client.CreateMQTTClientAndStart("c24", "127.0.0.1", 18831, "Admin", "<password>").Wait();
             Assert.Single(server.GetClientsAsync());
             server.GetClientsAsync()[0].DisconnectAsync().Wait();
             Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg == "MQTTClient重连成功！")));
@@ -214,6 +216,9 @@ namespace BraneTec.Tests
             Assert.True(Ui.Wait(() => deviceLog.logList.ToList().Any(log => log.msg.StartsWith("客户端c24退订了"))));
             client.DisconnectAsync_Client().Wait();
             Assert.True(Ui.Wait(() => server.GetClientsAsync().Count == 0));
+            int from = deviceLog.logList.Count;
+            Thread.Sleep(2500);
+            Assert.DoesNotContain(deviceLog.logList.ToList().Skip(from), log => log.msg.StartsWith("MQTTClient重连"));
             server.StopMQTTServer().Wait();
             Assert.False(server.checkStart());
         }

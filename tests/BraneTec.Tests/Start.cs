@@ -9,6 +9,7 @@ using BraneTec.form;
 using BraneTec.utils;
 using MQTTnet;
 using MQTTnet.Client;
+using MQTTnet.Server;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -150,7 +151,7 @@ namespace BraneTec.Tests
                 reply?.Invoke(JObject.Parse(msg));
                 return Task.CompletedTask;
             };
-            client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).WithClientId(Guid.NewGuid().ToString()).Build()).Wait();
+            client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", port).WithClientId(Guid.NewGuid().ToString()).WithCredentials("Admin", "<password>").Build()).Wait();
             foreach (string filter in filters)
             {
                 client.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic(filter).Build(), CancellationToken.None).Wait();
@@ -193,7 +194,8 @@ namespace BraneTec.Tests
         public const int HubPort = 18830;
         public const string StoreId = "ST01157410001";
         public static readonly FakeCloud Cloud = new FakeCloud();
-        public static readonly MQTTHelper Hub = new MQTTHelper();
+        // A plain broker: the gateway's own takes only the terminals' account, not the cloud client's.
+        public static readonly MqttServer Hub = new MqttFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(HubPort).Build());
         public const string FromDev = "/pk1/EEEE57410001/user/fromDev";
         public const string ToDev = "pk1/EEEE57410001/user/toDev";
         public static Peer CloudPeer;
@@ -207,7 +209,7 @@ namespace BraneTec.Tests
             {
                 if (home == null)
                 {
-                    Hub.CreateMQTTServerAndStart("127.0.0.1", HubPort, false).Wait();
+                    Hub.StartAsync().Wait();
                     CloudPeer = new Peer(HubPort, Answer, FromDev);
                     Cloud.Answers[Constant.getAgentInfoApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":{\"agentName\":\"王五\",\"agentPhone\":\"13800000000\",\"qrCode\":\"" + FakeCloud.Url + "/qr.png\"}}";
                     Cloud.Answers[Constant.getMacDeviceListApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":[{\"deviceCode\":\"1157410002\",\"roomName\":\"101\"},{\"deviceCode\":\"1157410003\",\"roomName\":\"102\"}]}";
@@ -224,9 +226,11 @@ namespace BraneTec.Tests
             }
         }
 
+        public static int Size(int icd) => icd == 3 ? 0 : icd + 1;
+
         /// <summary>
         /// The cloud's answer to a request, as the cloud stand-in gives it: groups for A!, BG and
-        /// IF, the items of a group (icd * 10 + k) for AZ, BA and I!, else success.
+        /// IF, the items of a group (icd * 10 + k; none for group 3) for AZ, BA and I!, else success.
         /// </summary>
         public static void Answer(JObject request)
         {
@@ -239,12 +243,12 @@ namespace BraneTec.Tests
             JObject service = JObject.Parse("{\"errCode\":\"0\",\"errMsg\":\"ok\"}");
             if (c == "A!" || c == "BG" || c == "IF")
             {
-                service = JObject.Parse("{\"data\":{\"list\":[{\"icd\":\"1\",\"gp\":\"g1\"},{\"icd\":\"2\",\"gp\":\"g2\"}]}}");
+                service = JObject.Parse("{\"data\":{\"list\":[{\"icd\":\"1\",\"gp\":\"g1\"},{\"icd\":\"3\",\"gp\":\"g3\"},{\"icd\":\"2\",\"gp\":\"g2\"}]}}");
             }
             else if (c == "AZ" || c == "BA" || c == "I!")
             {
                 int icd = int.Parse(zkb["icd"].ToString());
-                var list = new JArray(Enumerable.Range(0, icd + 1).Select(k => c == "I!" ? new JObject { ["icd"] = icd * 10 + k, ["sname"] = "s" } : new JObject { ["ic"] = icd * 10 + k, ["name"] = "n", ["price"] = 1 }));
+                var list = new JArray(Enumerable.Range(0, Size(icd)).Select(k => c == "I!" ? new JObject { ["icd"] = icd * 10 + k, ["sname"] = "s" } : new JObject { ["ic"] = icd * 10 + k, ["name"] = "n", ["price"] = 1 }));
                 service = new JObject { ["data"] = new JObject { ["list"] = list } };
             }
             CloudPeer.Send(ToDev, new JObject { ["da"] = request["ma"], ["data"] = new JObject { ["command"] = c, ["zkb_data"] = zkb, ["service_data"] = service } }.ToString());

@@ -60,7 +60,8 @@ namespace BraneTec.Tests
             var zkb = arrange["data"]["zkb_data"];
             Assert.Equal("AB", zkb["c"].ToString());
             Assert.Equal("2,1,10", zkb["turnsClock"].ToString());
-            Assert.Equal("A01", zkb["cardNum"].ToString());
+            Assert.Equal("8", zkb["cardNum"].ToString());
+            Assert.Equal("A01", zkb["handNum"].ToString());
             Assert.Equal("007", zkb["appoTurnStaff"].ToString());
         }
 
@@ -70,7 +71,7 @@ namespace BraneTec.Tests
             foreach (var group in groups.Skip(1))
             {
                 var inGroup = Enumerable.Range((int)group["Begin"], (int)group["End"] - (int)group["Begin"] + 1).Select(i => (int)items[i]["Good_No"] / 10);
-                Assert.Equal(Enumerable.Repeat((int)group["No"], (int)group["No"] + 1), inGroup);
+                Assert.Equal(Enumerable.Repeat((int)group["No"], Gateway.Size((int)group["No"])), inGroup);
             }
         }
 
@@ -78,7 +79,7 @@ namespace BraneTec.Tests
         public void ServiceListRefreshWalksEveryGroup()
         {
             var bean = Command("UPD_SER", "{}", "/misara/bcast/updateData/services", "FFFFFFFF");
-            Assert.Equal(3, (int)bean["Good_Item_Num"]);
+            Assert.Equal(4, (int)bean["Good_Item_Num"]);
             AssertGroups((JArray)bean["Good_Item_t"], (JArray)bean["Goods_t"]);
         }
 
@@ -109,10 +110,11 @@ namespace BraneTec.Tests
         [Fact]
         public void MenuIsBroadcast()
         {
-            var menu = Command("TM", "[{\"roleId\":\"7\",\"zkbMenuPageList\":[{\"zkbMenuList\":[{\"code\":\"1\",\"sort\":\"0\",\"menuSize\":\"1\",\"menuColour\":\"#FF0000\",\"name\":\"报钟\"}]}]}]", "/misara/bcast/updateData/menu");
+            var menu = Command("TM", "[{\"roleId\":\"7\",\"zkbMenuPageList\":[{\"zkbMenuList\":[{\"code\":\"1\",\"sort\":\"0\",\"menuSize\":\"1\",\"menuColour\":\"#FF0000\",\"name\":\"报钟\"}]}]},{\"roleId\":\"8\"}]", "/misara/bcast/updateData/menu");
             Assert.Equal("7", menu["Array"][0]["FileName"].ToString());
             Assert.Equal(16711680, (int)menu["Array"][0]["File"]["Command_Btn_Map_t"][0]["Color_Index"]);
             Assert.Equal("报钟", menu["Command"][1].ToString());
+            Assert.Equal(0, (int)menu["Array"][1]["File"]["Map_Num"]);
         }
 
         [Fact]
@@ -138,6 +140,11 @@ namespace BraneTec.Tests
             Assert.Equal("1", Command("KK", "{\"data\":{\"light\":\"1\"}}")["data"]["light"].ToString());
             Assert.Equal("s:101;A;1", Command("BD", "{\"roomCode\":\"101\",\"roomName\":\"A\",\"isDisName\":\"1\"}")["data"].ToString());
             Assert.Equal("TX", Command("TX", "{}")["cmd"].ToString());
+            Assert.Null(CmdBean.getCmdBeanByDP("pannelInfo", "EEEE44FCACD2", JObject.Parse("{\"data\":{\"command\":\"DP\",\"service_data\":{\"colour\":\"red\"}}}")));
+            // A reply without a command takes it from fi.
+            int from = terminal.Count;
+            Gateway.CloudPeer.Send(Gateway.ToDev, "{\"da\":\"1157410002\",\"fi\":\"TX\",\"data\":{\"zkb_data\":{},\"service_data\":{}}}");
+            Assert.Equal("TX", terminal.Next(Download, from)["cmd"].ToString());
         }
 
         [Fact]
@@ -156,6 +163,8 @@ namespace BraneTec.Tests
             terminal.Send("/misara/upload/EEEE44FCACD3/192.168.16.6", "{\"sn\":1,\"cmd\":\"heartBeat\",\"data\":\"roomNum:102;version:1.2;\"}");
             Assert.True(Ui.Wait(() => MessageUtil.deviceMap["EEEE44FCACD3"].version == "1.2"));
             Assert.Equal("192.168.16.6", MessageUtil.deviceMap["EEEE44FCACD3"].ip);
+            terminal.Send("/misara/upload/EEEE44FCACD3/192.168.16.7", "{\"sn\":2,\"cmd\":\"heartBeat\",\"data\":\"roomNum:102;\"}");
+            Assert.True(Ui.Wait(() => MessageUtil.deviceMap["EEEE44FCACD3"].ip == "192.168.16.7"), "without a version");
             Ui.Click(Ui.Field<UIButton>(home, "freshButton"));
             Assert.True(Ui.Wait(() => Ui.Field<List<UIButton>>(home, "btnList").Any(tile => tile.Text == "102" && tile.BackColor == Color.FromArgb(24, 144, 255))));
         }
