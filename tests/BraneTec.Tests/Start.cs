@@ -211,6 +211,14 @@ namespace BraneTec.Tests
                 {
                     Hub.StartAsync().Wait();
                     CloudPeer = new Peer(HubPort, Answer, FromDev);
+                    // A remote hub answers the gateway's connect after its window is up. One in this
+                    // process could answer before HomeForm's constructor awaits the connect.
+                    var shown = new ManualResetEventSlim();
+                    Hub.ValidatingConnectionAsync += e =>
+                    {
+                        shown.Wait();
+                        return Task.CompletedTask;
+                    };
                     Cloud.Answers[Constant.getAgentInfoApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":{\"agentName\":\"王五\",\"agentPhone\":\"13800000000\",\"qrCode\":\"" + FakeCloud.Url + "/qr.png\"}}";
                     Cloud.Answers[Constant.getMacDeviceListApi] = "{\"errCode\":\"0\",\"errMsg\":\"\",\"data\":[{\"deviceCode\":\"1157410002\",\"roomName\":\"101\"},{\"deviceCode\":\"1157410003\",\"roomName\":\"102\"}]}";
                     Constant.init();
@@ -220,6 +228,7 @@ namespace BraneTec.Tests
                     Assert.True(Constant.setConfig(JObject.Parse(Binding), StoreId));
                     home = Ui.Run(() => new HomeForm());
                     Ui.Run(() => home.Show());
+                    shown.Set();
                     Assert.True(Ui.Wait(() => Ui.Field<List<UIButton>>(home, "btnList").Count == 2));
                 }
                 return home;
