@@ -32,7 +32,7 @@ namespace BraneTec.bean
                 if (ma == "FFFFFFFF")
                 {
                     Bean["fn"] = CmdBean.getHfn();
-                    ma = DeviceBean.getFristMa();
+                    ma = DeviceBean.getFirstMa();
                 }
                 else
                 {

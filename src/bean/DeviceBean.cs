@@ -138,7 +138,7 @@ namespace BraneTec.bean
             return null;
         }
 
-        public static string getFristMa()
+        public static string getFirstMa()
         {
             if (MessageUtil.deviceMap != null && MessageUtil.deviceMap.Count > 0)
             {

@@ -25,7 +25,7 @@ namespace BraneTec.bean
         /// when itemInfo is given. Groups are meant to be filled in list order so each range
         /// follows the one before it.
         /// </summary>
-        public static ServiceCallBean GetServiceGoodsBeanByOrder(ServiceCallBean bean, JArray listInfo, JArray itemInfo, JObject zkb)
+        public static ServiceCallBean GetServiceCallBeanByOrder(ServiceCallBean bean, JArray listInfo, JArray itemInfo, JObject zkb)
         {
             if (bean == null)
             {

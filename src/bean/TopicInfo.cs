@@ -93,7 +93,7 @@ namespace BraneTec.bean
             return topicInfo;
         }
 
-        public static TopicInfo getHeardTopicInfo()
+        public static TopicInfo getHeartTopicInfo()
         {
             TopicInfo topicInfo = new TopicInfo();
             topicInfo.type = 2;

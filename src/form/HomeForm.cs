@@ -54,7 +54,7 @@ namespace BraneTec.form
         private System.Windows.Forms.ListView logListView;
 
         private int allCol = 3;
-        private int withPadding = 15;
+        private int widthPadding = 15;
         private int heightPadding = 20;
         private int width = 88;
         private int height = 60;
@@ -120,8 +120,8 @@ namespace BraneTec.form
         {
             var panelWidth = leftuiPanel.Width;
 
-            var nextTotalWidth = (allCol + 1) * width + withPadding * (allCol + 2);
-            var totalWidth = allCol * width + withPadding * (allCol + 1);
+            var nextTotalWidth = (allCol + 1) * width + widthPadding * (allCol + 2);
+            var totalWidth = allCol * width + widthPadding * (allCol + 1);
             // A panel narrower than one button leaves allCol unchanged.
             if (panelWidth < width)
             {
@@ -257,8 +257,8 @@ namespace BraneTec.form
         {
             var panelWidth = leftuiPanel.Width;
             var currentCol = position % allCol;
-            var nextPadding = (int)Math.Floor((panelWidth - 2 * withPadding - allCol * width) * 1.0 / (allCol - 1));
-            return withPadding + currentCol * (width + nextPadding);
+            var nextPadding = (int)Math.Floor((panelWidth - 2 * widthPadding - allCol * width) * 1.0 / (allCol - 1));
+            return widthPadding + currentCol * (width + nextPadding);
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace BraneTec.form
                             }
                             if (result["data"]?["qrCode"] != null)
                             {
-                                uiImageButton1.Image = ImageUtil.getImageByWithHeight(ImageUtil.GetImage(result["data"]?["qrCode"]?.ToString()), uiImageButton1.Width, uiImageButton1.Height);
+                                uiImageButton1.Image = ImageUtil.getImageByWidthHeight(ImageUtil.GetImage(result["data"]?["qrCode"]?.ToString()), uiImageButton1.Width, uiImageButton1.Height);
                             }
                         }
                     }
@@ -406,7 +406,7 @@ namespace BraneTec.form
         /// <summary>
         /// Each log entry takes two rows, with the time above the message, so the 800-row cap shows
         /// at most 400 entries. Walking backwards and adding at the end leaves the latest buffered
-        /// entry at the top, as insetLog puts it.
+        /// entry at the top, as insertLog puts it.
         /// </summary>
         private void setLog()
         {
@@ -433,7 +433,7 @@ namespace BraneTec.form
         /// Called on the UI thread through Invoke. With no device selected every entry is shown;
         /// otherwise only entries whose ma matches the selected device id are shown.
         /// </summary>
-        private void insetLog(deviceLogInfo info)
+        private void insertLog(deviceLogInfo info)
         {
             var deviceId = btnPosition == -1 ? "" : deviceList[btnPosition].id;
             if (info.ma == deviceId || deviceId == "")
@@ -512,7 +512,7 @@ namespace BraneTec.form
         /// </summary>
         public void listen(int tag, bool success, object bean, string msg)
         {
-            this.Invoke(insetLog, (deviceLogInfo)bean);
+            this.Invoke(insertLog, (deviceLogInfo)bean);
         }
 
         public void getDeviceList()

@@ -582,13 +582,13 @@ namespace BraneTec.utils
                         // counts wherever it appears in the JSON.
                         if (jToString.Contains("已被客户预约"))
                         {
-                            TopicInfo topicInfos = TopicInfo.getTopicWithRes(jsonObject, deviceInfo);
+                            TopicInfo topicInfo = TopicInfo.getTopicWithRes(jsonObject, deviceInfo);
                             // These are plain text replacements on the outgoing message. They only
                             // take effect when the message contains "&2&1&10" and "\"res\":1"
                             // written exactly this way, with no spaces. If TopicInfo changes how
                             // it formats msg, this rewrite silently does nothing.
-                            topicInfos.msg = topicInfos.msg.Replace("&2&1&10", "&1&2&30").Replace("\"res\":1", "\"res\":2");
-                            return topicInfos;
+                            topicInfo.msg = topicInfo.msg.Replace("&2&1&10", "&1&2&30").Replace("\"res\":1", "\"res\":2");
+                            return topicInfo;
                         }
                         return TopicInfo.getTopicWithRes(jsonObject, deviceInfo);
                     case "F!":
@@ -681,8 +681,8 @@ namespace BraneTec.utils
                         // case breaks, and the method returns null.
                         if (jsonObject["data"] != null && jsonObject["data"]["service_data"] != null && jsonObject["data"]["service_data"]["data"] != null)
                         {
-                            String cdmBeanKK = "{\"sn\":111,\"cmd\":\"Ctrlinfo\",\"data\":" + JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]) + "}";
-                            return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), cdmBeanKK, deviceInfo);
+                            String cmdBeanKK = "{\"sn\":111,\"cmd\":\"Ctrlinfo\",\"data\":" + JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]) + "}";
+                            return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), cmdBeanKK, deviceInfo);
                         }
                         break;
                     case "BD":
@@ -693,19 +693,19 @@ namespace BraneTec.utils
                             // The terminal gets "s:" followed by roomCode, roomName and isDisName
                             // separated by semicolons: code 101, name A and isDisName 1 give
                             // "s:101;A;1".
-                            String cdmBeanBD = "{\"sn\":0,\"cmd\":\"settings\",\"data\":\"" + "s:" + jsonObject["data"]["service_data"]["roomCode"]?.ToString() + ";" +
+                            String cmdBeanBD = "{\"sn\":0,\"cmd\":\"settings\",\"data\":\"" + "s:" + jsonObject["data"]["service_data"]["roomCode"]?.ToString() + ";" +
                                 jsonObject["data"]["service_data"]["roomName"]?.ToString() + ";" + jsonObject["data"]["service_data"]["isDisName"]?.ToString() + "\"}";
-                            return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), cdmBeanBD, deviceInfo);
+                            return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), cmdBeanBD, deviceInfo);
                         }
                         break;
                     case "UPD_SER":
                         // The literal "FFFFFFFF" in da makes the refresh use the device returned
-                        // by DeviceBean.getFristMa(), not the caller's device. The paging state
+                        // by DeviceBean.getFirstMa(), not the caller's device. The paging state
                         // then lives on that device's DeviceInfo. Any other da value keeps the
                         // caller's device.
                         if (jsonObject["da"].ToString() == "FFFFFFFF")
                         {
-                            deviceInfo = DeviceInfo.getDeviceInfo(DeviceBean.getFristMa());
+                            deviceInfo = DeviceInfo.getDeviceInfo(DeviceBean.getFirstMa());
                         }
                         // Each update starts a new ServiceItemBean, which drops pages gathered
                         // earlier. Only da is copied from the request, and later pages are added
@@ -751,7 +751,7 @@ namespace BraneTec.utils
                     case "UPD_GOODS":
                         if (jsonObject["da"].ToString() == "FFFFFFFF")
                         {
-                            deviceInfo = DeviceInfo.getDeviceInfo(DeviceBean.getFristMa());
+                            deviceInfo = DeviceInfo.getDeviceInfo(DeviceBean.getFirstMa());
                         }
                         // A new goods bean discards earlier pages; only da is carried over.
                         deviceInfo.serviceGoodsBean = new ServiceGoodsBean();
@@ -786,7 +786,7 @@ namespace BraneTec.utils
                     case "UPD_CALL":
                         if (jsonObject["da"].ToString() == "FFFFFFFF")
                         {
-                            deviceInfo = DeviceInfo.getDeviceInfo(DeviceBean.getFristMa());
+                            deviceInfo = DeviceInfo.getDeviceInfo(DeviceBean.getFirstMa());
                         }
                         deviceInfo.serviceCallsBean = new ServiceCallBean();
                         deviceInfo.serviceCallsBean.da = jsonObject["da"].ToString();
@@ -794,7 +794,7 @@ namespace BraneTec.utils
                         cloudBean["data"]["zkb_data"]["page"] = 1;
                         return TopicInfo.getTopic(3, TopicInfo.getFromDevTopic(), JsonConvert.SerializeObject(cloudBean), deviceInfo);
                     case "IF":
-                        deviceInfo.serviceCallsBean = ServiceCallBean.GetServiceGoodsBeanByOrder(deviceInfo.serviceCallsBean, (JArray)jsonObject["data"]["service_data"]["data"]["list"], null, null);
+                        deviceInfo.serviceCallsBean = ServiceCallBean.GetServiceCallBeanByOrder(deviceInfo.serviceCallsBean, (JArray)jsonObject["data"]["service_data"]["data"]["list"], null, null);
                         // After IF, each further call-service request is I! with the outstanding
                         // icd.
                         cloudBean = CloudBean.getCloudBean(deviceInfo.ma, "I!", "V10");
@@ -804,7 +804,7 @@ namespace BraneTec.utils
                     case "I!":
                         // I! keeps asking again until ServiceCallBean.getIcd returns null or
                         // empty. The collected bean then goes to the free update topic.
-                        deviceInfo.serviceCallsBean = ServiceCallBean.GetServiceGoodsBeanByOrder(deviceInfo.serviceCallsBean, null, (JArray)jsonObject["data"]["service_data"]["data"]["list"], (JObject)jsonObject["data"]["zkb_data"]);
+                        deviceInfo.serviceCallsBean = ServiceCallBean.GetServiceCallBeanByOrder(deviceInfo.serviceCallsBean, null, (JArray)jsonObject["data"]["service_data"]["data"]["list"], (JObject)jsonObject["data"]["zkb_data"]);
                         String icdI = ServiceCallBean.getIcd(deviceInfo.serviceCallsBean);
                         if (String.IsNullOrEmpty(icdI))
                         {
@@ -827,9 +827,9 @@ namespace BraneTec.utils
                         // data.mac are then all overwritten with the first device's ma, so the
                         // reply to the cloud names a real device.
                         cloudBean = CloudBean.getCloudBean("0xFFFFFFFF", "IP", "V10");
-                        cloudBean["ma"] = DeviceBean.getFristMa();
-                        cloudBean["sa"] = DeviceBean.getFristMa();
-                        cloudBean["data"]["mac"] = DeviceBean.getFristMa();
+                        cloudBean["ma"] = DeviceBean.getFirstMa();
+                        cloudBean["sa"] = DeviceBean.getFirstMa();
+                        cloudBean["data"]["mac"] = DeviceBean.getFirstMa();
                         JObject deviceVersion = new JObject();
                         // devStatus pairs the gateway's own DeviceVersion ("serv") with the device
                         // list ("dev") as DeviceBean reports it.

@@ -163,7 +163,7 @@ namespace BraneTec.utils
             {
                 if (deviceHelper != null && deviceHelper.checkStart())
                 {
-                    TopicInfo topicInfo = TopicInfo.getHeardTopicInfo();
+                    TopicInfo topicInfo = TopicInfo.getHeartTopicInfo();
                     deviceHelper.SendMessage(topicInfo.Topic, topicInfo.msg);
                 }
             }

@@ -30,7 +30,7 @@ namespace Common.utils
         /// <summary>
         /// 按宽高缩放图片
         /// </summary>
-        public static Image getImageByWithHeight(Image image, int width, int height)
+        public static Image getImageByWidthHeight(Image image, int width, int height)
         {
             return image == null ? null : new Bitmap(image, width, height);
         }
