@@ -182,14 +182,7 @@ namespace BraneTec.bean
             {
                 if (jsonObject["data"]["service_data"] != null)
                 {
-                    if (jsonObject["data"]["service_data"]["data"] != null)
-                    {
-                        Bean["data"] = JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]);
-                    }
-                    else
-                    {
-                        Bean["data"] = JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]);
-                    }
+                    Bean["data"] = JsonConvert.SerializeObject(jsonObject["data"]["service_data"]["data"]);
                 }
             }
 
@@ -252,7 +245,7 @@ namespace BraneTec.bean
                     {
                         if (jsonObject["data"]["service_data"]["data"] != null)
                         {
-                            if (jsonObject["data"]["service_data"]["data"].Type == Newtonsoft.Json.Linq.JTokenType.String)
+                            if (jsonObject["data"]["service_data"]["data"].Type == JTokenType.String)
                             {
                                 return "处理成功&" + errMsg + "&2&1&10";
                             }
@@ -299,7 +292,7 @@ namespace BraneTec.bean
                             }
                             if (jsonObject["data"]["service_data"]["data"] != null)
                             {
-                                if (jsonObject["data"]["service_data"]["data"].Type == Newtonsoft.Json.Linq.JTokenType.String)
+                                if (jsonObject["data"]["service_data"]["data"].Type == JTokenType.String)
                                 {
                                     msg = jsonObject["data"]["service_data"]["data"].ToString();
                                 }

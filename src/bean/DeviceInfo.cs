@@ -60,13 +60,11 @@ namespace BraneTec.bean
                 return null;
 
             DeviceInfo deviceInfo = new DeviceInfo();
-            bool isCache = false;
             // A cached entry is updated in place. A new entry is returned but not added to
             // deviceMap here.
             if (deviceMap != null && deviceMap.ContainsKey(sn))
             {
                 deviceInfo = deviceMap[sn];
-                isCache = true;
             }
             else
             {
@@ -169,11 +167,9 @@ namespace BraneTec.bean
             string sn = getSnByMa(ma);
 
             DeviceInfo deviceInfo = new DeviceInfo();
-            bool isCache = false;
             if (deviceMap != null && deviceMap.ContainsKey(sn))
             {
                 deviceInfo = deviceMap[sn];
-                isCache = true;
             }
             else
             {

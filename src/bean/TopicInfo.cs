@@ -44,7 +44,7 @@ namespace BraneTec.bean
             TopicInfo topicInfo = new TopicInfo();
             topicInfo.type = 2;
             topicInfo.Topic = getDownloadTopic(deviceInfo.sn);
-            JObject jO = new JObject();
+            JObject jO;
             if (cmd == "menu")
             {
                 jO = CmdBean.getCmdBeanWithServerData(cmd, deviceInfo.sn, jsonObject);

@@ -11,7 +11,7 @@ namespace BraneTec.constant
 {
     public static class Constant
     {
-        public static GatewayBean? ConGatewayBean = null;
+        public static GatewayBean ConGatewayBean = null;
         public static string url = "iot-instance.mqtt.iothub.example";
         public static int port = 1883;
         public static string clientId = "YOUR_MQTT_CLIENT_ID";
@@ -65,7 +65,7 @@ namespace BraneTec.constant
                 // Any failure to read or parse settings.json is caught and reported as false,
                 // leaving the compiled-in defaults in place.
                 string jsonContent = System.IO.File.ReadAllText("settings.json");
-                GatewayBean? jsonObject = JsonConvert.DeserializeObject<GatewayBean>(jsonContent);
+                GatewayBean jsonObject = JsonConvert.DeserializeObject<GatewayBean>(jsonContent);
                 // ConGatewayBean is assigned before the null check, so a file holding JSON null
                 // clears it while the other fields keep their previous values.
                 ConGatewayBean = jsonObject;
@@ -123,7 +123,7 @@ namespace BraneTec.constant
                                 gatewayBean.url = url;
                                 gatewayBean.port = port;
                                 gatewayBean.clientId = mqttSign.getClientid();
-                                gatewayBean.username = mqttSign.getUsername(); ;
+                                gatewayBean.username = mqttSign.getUsername();
                                 gatewayBean.passwd = mqttSign.getPassword();
                                 gatewayBean.ProductSn = jobject["data"]["productKey"].ToString();
                                 gatewayBean.DeviceSn = jobject["data"]["deviceName"].ToString();

@@ -326,7 +326,7 @@ namespace BraneTec.form
         /// <summary>
         /// Returns null when nothing is selected or the index falls outside the current list.
         /// </summary>
-        private DeviceBean? getSelectDevice()
+        private DeviceBean getSelectDevice()
         {
             if (!ArrayEx.IsNullOrEmpty(deviceList) && btnPosition > -1 && btnPosition < deviceList.Count)
             {
@@ -338,7 +338,7 @@ namespace BraneTec.form
             }
         }
 
-        private async void resetButton_Click(object sender, EventArgs e)
+        private void resetButton_Click(object sender, EventArgs e)
         {
             new DelDeviceForm(getSelectDevice(), this).ShowDialog();
         }

@@ -16,7 +16,7 @@ namespace BraneTec.utils
         /// because they break out of the switch. Other cases send the bare request even without
         /// data.
         /// </summary>
-        public static TopicInfo? getTopicMsg(CmdBean cmdBean, DeviceInfo deviceInfo) 
+        public static TopicInfo getTopicMsg(CmdBean cmdBean, DeviceInfo deviceInfo) 
         {
             JObject cloudBean = new JObject();
             JObject cloudBeanData = new JObject();
@@ -534,11 +534,9 @@ namespace BraneTec.utils
         /// (getTopic 3 with getFromDevTopic). Codes that are not listed, and caught exceptions,
         /// give null.
         /// </summary>
-        public static TopicInfo? getCloudTopicMsg(JObject jsonObject, DeviceInfo deviceInfo)
+        public static TopicInfo getCloudTopicMsg(JObject jsonObject, DeviceInfo deviceInfo)
         {
-            String log = "";
             JObject cloudBean = new JObject();
-            JObject cloudBeanData = new JObject();
             try
             {
                 // A reply with no data or no command throws here; the catch turns that into a null
@@ -551,7 +549,7 @@ namespace BraneTec.utils
                         // The panel info is only forwarded when the built command has a data
                         // member; otherwise the method returns null.
                         cloudBean = CmdBean.getCmdBeanByDP("pannelInfo", deviceInfo.sn, jsonObject);
-                        if (cloudBean?["data"] != null && cloudBean["data"] != null) {
+                        if (cloudBean?["data"] != null) {
                             return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), JsonConvert.SerializeObject(cloudBean), deviceInfo);
                         }
                         return null;
@@ -562,7 +560,7 @@ namespace BraneTec.utils
                     case "vv":
                         // Like DP, the vv reply is only forwarded when the built command has data.
                         cloudBean = CmdBean.getCmdBeanByvv(deviceInfo.sn, jsonObject);
-                        if (cloudBean["data"] != null && cloudBean["data"] != null)
+                        if (cloudBean["data"] != null)
                         {
                             return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), JsonConvert.SerializeObject(cloudBean), deviceInfo);
                         }
@@ -841,7 +839,7 @@ namespace BraneTec.utils
                         // Like DP and vv, the waitStaff reply is only forwarded when the built
                         // command has data.
                         cloudBean = CmdBean.getCmdBeanByWaitStaff(deviceInfo.sn, jsonObject);
-                        if (cloudBean["data"] != null && cloudBean["data"] != null)
+                        if (cloudBean["data"] != null)
                         {
                             return TopicInfo.getTopic(2, TopicInfo.getDownloadTopic(deviceInfo.sn), JsonConvert.SerializeObject(cloudBean), deviceInfo);
                         }

@@ -255,7 +255,6 @@ namespace BraneTec.utils
         private Task ClientConnectedHandle(ClientConnectedEventArgs arg)
         {
 
-            var clients = _MqttServer.GetClientsAsync().Result;
             LogUtil.WriteLog(LogUtil.deviceServiceType, "客户端'" + arg.ClientId + "'已成功连接！");
             return Task.CompletedTask;
         }
@@ -266,7 +265,6 @@ namespace BraneTec.utils
         private Task ClientDisconnectedHandle(ClientDisconnectedEventArgs arg)
         {
 
-            var clients = _MqttServer.GetClientsAsync().Result;
             LogUtil.WriteLog(LogUtil.deviceServiceType, "客户端'" + arg.ClientId + "'已断开连接！");
             return Task.CompletedTask;
         }
@@ -313,7 +311,7 @@ namespace BraneTec.utils
             string msg = Encoding.GetEncoding("GBK").GetString(arg.ApplicationMessage.Payload);
 
 
-            if (Encoding.GetEncoding("GBK").GetString(arg.ApplicationMessage.Payload).Contains("heartBeat"))
+            if (msg.Contains("heartBeat"))
             {
                 MessageUtil.doDeviceHeart(arg.SenderId, arg.ApplicationMessage.Topic, msg);
             }
@@ -492,7 +490,7 @@ namespace BraneTec.utils
             try
             {
                 MqttTopicFilter topicFilter = new MqttTopicFilterBuilder().WithTopic(topic).Build();
-                await _MqttClient.SubscribeAsync(topicFilter, System.Threading.CancellationToken.None);
+                await _MqttClient.SubscribeAsync(topicFilter, CancellationToken.None);
                 LogUtil.WriteLog(LogUtil.cloudServiceType, "MQTTClient执行了订阅'" + topic + "'成功！");
             }
             catch (Exception ex)
@@ -510,7 +508,7 @@ namespace BraneTec.utils
         {
             try
             {
-                await _MqttClient.UnsubscribeAsync(topic, System.Threading.CancellationToken.None);
+                await _MqttClient.UnsubscribeAsync(topic, CancellationToken.None);
                 LogUtil.WriteLog(LogUtil.cloudServiceType, "MQTTClient执行了退订'" + topic + "'成功！");
             }
             catch (Exception ex)
@@ -537,7 +535,7 @@ namespace BraneTec.utils
                 if (_MqttClient.IsConnected)
                 {
                     LogUtil.WriteLog(LogUtil.cloudFromType, topic.msg + "\t" + topic.Topic.Replace("/" + Constant.ProductSn + "/" + Constant.DeviceSn + "/", "") + "\t" + topic.logStr);
-                    await _MqttClient.PublishAsync(messageObj, System.Threading.CancellationToken.None);
+                    await _MqttClient.PublishAsync(messageObj, CancellationToken.None);
                 }
                 else
                 {
