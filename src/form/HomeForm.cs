@@ -188,7 +188,7 @@ namespace BraneTec.form
                 ImageAlign = ContentAlignment.TopCenter,
                 Margin = new Padding(0),
                 Padding = new Padding(0, 8, 0, 5),
-                Size = new Size(88, 60),
+                Size = new Size(width, height),
                 Text = "添加设备",
                 TextAlign = ContentAlignment.BottomCenter,
                 UseVisualStyleBackColor = false,
@@ -228,11 +228,11 @@ namespace BraneTec.form
                 Text = text,
                 Font = new Font("微软雅黑", 12F, FontStyle.Bold, GraphicsUnit.Point, 134),
                 Location = new Point(getUIButtonLeft(position), getUIButtonTop(position)),
-                MinimumSize = new Size(88, 60),
+                MinimumSize = new Size(width, height),
                 Name = "UiButton" + position,
                 Radius = 10,
                 RectSize = 5,
-                Size = new Size(88, 60),
+                Size = new Size(width, height),
                 BackColor = onLine ? Color.FromArgb(24, 144, 255) : Color.FromArgb(122, 127, 139)
             };
 
