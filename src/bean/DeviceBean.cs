@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BraneTec.utils;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace BraneTec.bean
 {

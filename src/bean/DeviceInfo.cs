@@ -24,11 +24,11 @@ namespace BraneTec.bean
         public string ma;
         public string ip;
         public string version;
-        public int fn;
-        public string roomNum;
         /// <summary>
         /// Frame counter for this terminal, advanced by getFnBySn and kept in the range 1..999.
         /// </summary>
+        public int fn;
+        public string roomNum;
         public CmdBean lastCmdBean;
         public long heartTime;
         public ServiceItemBean serviceItemBean;

@@ -26,7 +26,8 @@ namespace BraneTec.utils
 
         public static System.Threading.Timer timer;
 
-        public static void setDeviceHelper(MQTTHelper dHelper)        {
+        public static void setDeviceHelper(MQTTHelper dHelper)
+        {
             deviceHelper = dHelper;
         }
 
